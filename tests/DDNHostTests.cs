@@ -50,7 +50,7 @@ namespace DSPDotNet
         /// <summary>
         /// Puts a test plugin into the host's own active list and initialises it with the host.
         /// </summary>
-        private static TestPlugin AddTestPlugin(DDNHost host, double factor, int copies)
+        internal static TestPlugin AddTestPlugin(DDNHost host, double factor, int copies)
         {
             TestPlugin plugin = new TestPlugin(factor, copies);
             host.GetActivePlugins().Add(plugin);
@@ -184,7 +184,7 @@ namespace DSPDotNet
         /// A plugin for the tests: it hands back one buffer holding its input copies times, the
         /// k-th copy scaled by factor * k, and counts its Flush and Quit calls.
         /// </summary>
-        private class TestPlugin : IDDNPlugin
+        internal class TestPlugin : IDDNPlugin
         {
             private double _factor;
             private int _copies;
