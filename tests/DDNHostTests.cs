@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace DSPDotNet
@@ -180,9 +181,37 @@ namespace DSPDotNet
             Assert.Empty(Process16(host, new short[] { 1000, 2000 }, 1, 44100));
         }
 
+        [Fact]
+        public void PluginThatThrowsLeavesTheChainUnlocked()
+        {
+            DDNHost host = new DDNHost();
+            AddTestPlugin(host, 1, 1).Throws = true;
+            ThreadStart swap = delegate { host.SwapActivePlugins(0, 0); };
+
+            Assert.Throws<InvalidOperationException>(delegate { Process16(host, new short[] { 1000 }, 1, 44100); });
+            Assert.True(RunsOnAnotherThread(swap));
+            Assert.Throws<ArgumentOutOfRangeException>(delegate { host.AddActivePlugin(1); });
+            Assert.True(RunsOnAnotherThread(swap));
+            Assert.Throws<InvalidOperationException>(delegate { host.RemoveActivePlugin(0); });
+            Assert.True(RunsOnAnotherThread(swap));
+        }
+
+        /// <summary>
+        /// Runs a job on a thread of its own, as the settings window and the player each have
+        /// theirs, and tells whether it ended within five seconds.
+        /// </summary>
+        private static bool RunsOnAnotherThread(ThreadStart job)
+        {
+            Thread thread = new Thread(job);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread.Join(5000);
+        }
+
         /// <summary>
         /// A plugin for the tests: it hands back one buffer holding its input copies times, the
-        /// k-th copy scaled by factor * k, and counts its Flush and Quit calls.
+        /// k-th copy scaled by factor * k, counts its Flush and Quit calls, and throws from
+        /// ModifySamples and Quit once Throws is set.
         /// </summary>
         internal class TestPlugin : IDDNPlugin
         {
@@ -191,6 +220,7 @@ namespace DSPDotNet
             private IDDNHost _host;
             public int Flushes;
             public bool QuitCalled;
+            public bool Throws;
 
             public TestPlugin(double factor, int copies)
             {
@@ -214,6 +244,8 @@ namespace DSPDotNet
 
             public void Quit()
             {
+                if (Throws)
+                    throw new InvalidOperationException();
                 QuitCalled = true;
             }
 
@@ -224,6 +256,8 @@ namespace DSPDotNet
 
             public void ModifySamples(double[,] samp, int sampCount, int chanCount, int sampleRate)
             {
+                if (Throws)
+                    throw new InvalidOperationException();
                 if (_copies == 0)
                     return;
                 double[,] output = new double[sampCount * _copies, chanCount];

@@ -107,53 +107,57 @@ namespace DSPDotNet
             // The active list doubles as the lock, so Add, Remove and Swap from the settings
             // window cannot interleave with a processing pass.
             Monitor.Enter(_pluginInst);
-
-            // Queued output and plugin state belong to the old format, so a change in channels or
-            // rate discards them.
-            if (_lastChanCount != chanCount || _lastSampleRate != sampleRate)
+            try
             {
-                _lastChanCount = chanCount;
-                _lastSampleRate = sampleRate;
-                _outputBuffer.Clear();
-                _outputBufferOffset = 0;
+                // Queued output and plugin state belong to the old format, so a change in channels or
+                // rate discards them.
+                if (_lastChanCount != chanCount || _lastSampleRate != sampleRate)
+                {
+                    _lastChanCount = chanCount;
+                    _lastSampleRate = sampleRate;
+                    _outputBuffer.Clear();
+                    _outputBufferOffset = 0;
+
+                    for (int i = 0; i < _pluginInst.Count; i++)
+                        _pluginInst[i].Flush();
+                }
+            
+                // Get the samples as an array of doubles that range from -1 to 1.
+                double[,] samp = new double[sampleCount, chanCount];
+                ConvertSamples(SampleConvertType.BytesToDouble,
+                    samplesB, 0, samp, 0, sampleCount, bitsPerSample, chanCount);
+
+                // The chain starts with a single buffer holding the converted input; with no active
+                // plugins it passes straight to output.
+                SampleBufferList inBuff = new SampleBufferList();
+                inBuff.Add(samp, sampleCount);
 
                 for (int i = 0; i < _pluginInst.Count; i++)
-                    _pluginInst[i].Flush();
-            }
-            
-            // Get the samples as an array of doubles that range from -1 to 1.
-            double[,] samp = new double[sampleCount, chanCount];
-            ConvertSamples(SampleConvertType.BytesToDouble,
-                samplesB, 0, samp, 0, sampleCount, bitsPerSample, chanCount);
-
-            // The chain starts with a single buffer holding the converted input; with no active
-            // plugins it passes straight to output.
-            SampleBufferList inBuff = new SampleBufferList();
-            inBuff.Add(samp, sampleCount);
-
-            for (int i = 0; i < _pluginInst.Count; i++)
-            {
-                for (int j = 0; j < inBuff.Count; j++)
                 {
-                    // A plugin hands back its processed samples through ReturnSamples, which fills
-                    // _returnBuffer, not through a return value.
-                    _pluginInst[i].ModifySamples(inBuff.GetBuffer(j), inBuff.GetBufferLength(j), chanCount, sampleRate);
-                }
-                // After each plugin the emptied input list and _returnBuffer trade places, so
-                // whatever the plugin returned becomes the next plugin's input. A plugin that
-                // returns nothing leaves the next stage with no input.
-                inBuff.Clear();
+                    for (int j = 0; j < inBuff.Count; j++)
+                    {
+                        // A plugin hands back its processed samples through ReturnSamples, which fills
+                        // _returnBuffer, not through a return value.
+                        _pluginInst[i].ModifySamples(inBuff.GetBuffer(j), inBuff.GetBufferLength(j), chanCount, sampleRate);
+                    }
+                    // After each plugin the emptied input list and _returnBuffer trade places, so
+                    // whatever the plugin returned becomes the next plugin's input. A plugin that
+                    // returns nothing leaves the next stage with no input.
+                    inBuff.Clear();
         
-                // Process the return buffer
-                General.Swap<SampleBufferList>(ref inBuff, ref _returnBuffer);
+                    // Process the return buffer
+                    General.Swap<SampleBufferList>(ref inBuff, ref _returnBuffer);
+                }
+
+                // inBuff now holds the last stage's buffers, queued behind output still pending from
+                // earlier calls.
+                for (int j = 0; j < inBuff.Count; j++)
+                    _outputBuffer.Add(inBuff, j);
             }
-
-            // inBuff now holds the last stage's buffers, queued behind output still pending from
-            // earlier calls.
-            for (int j = 0; j < inBuff.Count; j++)
-                _outputBuffer.Add(inBuff, j);
-
-            Monitor.Exit(_pluginInst);
+            finally
+            {
+                Monitor.Exit(_pluginInst);
+            }
 
             // The caller's buffer receives up to twice sampleCount samples, for example up to 1152
             // for 576 in; anything beyond that stays queued for later calls.
@@ -253,13 +257,19 @@ namespace DSPDotNet
         public void AddActivePlugin(int index)
         {
             Monitor.Enter(_pluginInst);
-            // Each activation creates a new instance, so the same plugin can appear in the chain
-            // more than once.
-            IDDNPlugin plugin = _pluginInfo[index].CreateInstance();
-            _pluginInst.Add(plugin);
-            // Init receives the host so the plugin can call ReturnSamples.
-            plugin.Init(this);
-            Monitor.Exit(_pluginInst);
+            try
+            {
+                // Each activation creates a new instance, so the same plugin can appear in the chain
+                // more than once.
+                IDDNPlugin plugin = _pluginInfo[index].CreateInstance();
+                _pluginInst.Add(plugin);
+                // Init receives the host so the plugin can call ReturnSamples.
+                plugin.Init(this);
+            }
+            finally
+            {
+                Monitor.Exit(_pluginInst);
+            }
         }
 
         /// <summary>
@@ -269,10 +279,16 @@ namespace DSPDotNet
         public void RemoveActivePlugin(int index)
         {
             Monitor.Enter(_pluginInst);
-            // Quit runs while the plugin is still in the list and under the lock.
-            _pluginInst[index].Quit();
-            _pluginInst.RemoveAt(index);
-            Monitor.Exit(_pluginInst);
+            try
+            {
+                // Quit runs while the plugin is still in the list and under the lock.
+                _pluginInst[index].Quit();
+                _pluginInst.RemoveAt(index);
+            }
+            finally
+            {
+                Monitor.Exit(_pluginInst);
+            }
         }
 
         /// <summary>
