@@ -33,10 +33,10 @@ namespace DSPDotNet
             // constructor, or a type that is not an IDDNPlugin.
             try
             {
-                Assembly als = Assembly.LoadFile(path);
+                Assembly assembly = Assembly.LoadFile(path);
                 // With throwOnError set, a missing type throws and ends up in the catch, so it
                 // cannot become a null type.
-                Type type = als.GetType("DSPDotNet.DDNPlugin", true);
+                Type type = assembly.GetType("DSPDotNet.DDNPlugin", true);
                 return new PluginInfo(type);
             }
             catch { }
